@@ -1,0 +1,10 @@
+namespace LinuxAgent
+{
+    public interface ILinuxSoftwareEnumerator
+    {
+        /// <summary>
+        /// Returns an array, possibly empty; never returns null here.
+        /// </summary>
+        LinuxSoftwareInfo[] GetSoftware();
+    }
+}
