@@ -8,10 +8,10 @@ namespace LinuxAgent
     using Newtonsoft.Json;
     using NLog;
     using System.IO;
-    using AlveNix.Mellalio.Core;
-    using AlveNix.Mellalio.Core.Agent;
-    using AlveNix.Mellalio.Core.Serialization;
-    using AlveNix.Mellalio.Core.Util;
+    using AlveNix.Cag.Core;
+    using AlveNix.Cag.Core.Agent;
+    using AlveNix.Cag.Core.Serialization;
+    using AlveNix.Cag.Core.Util;
     using TinyIoC;
     using System.Linq;
     using LinuxAgent.ProcFS;
@@ -366,7 +366,7 @@ namespace LinuxAgent
         /// Adds one or more instances for the requested field. Any exception inside the switch is
         /// logged at Debug only and leaves the instances added so far in place.
         /// </summary>
-        public override void AddInstances(AlveNix.Mellalio.Core.Agent.AuditValues values)
+        public override void AddInstances(AlveNix.Cag.Core.Agent.AuditValues values)
         {
             base.AddInstances(values);
 

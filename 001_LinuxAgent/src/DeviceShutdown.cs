@@ -1,8 +1,8 @@
 namespace LinuxAgent
 {
     using System;
-    using AlveNix.Mellalio.Core.Agent.ExtensionPoints;
-    using AlveNix.Mellalio.Core.Util;
+    using AlveNix.Cag.Core.Agent.ExtensionPoints;
+    using AlveNix.Cag.Core.Util;
     using NLog;
     using TinyIoC;
 

@@ -26,11 +26,11 @@ namespace LinuxAgent
             TinyIoCContainer.Current.Register<IFileTransferFileNameValidator, FileTransferNameValidator>();
             TinyIoCContainer.Current.Register<ISocketSetup, LinuxSocketSetup>();
 
-            // The Func factory gives a new ResourceMonitor on each call.
-            TinyIoCContainer.Current.Register<Func<IMonitor>>(() => new ResourceMonitor());
+            // The Func factory gives a new CPUUsageMonitor on each call.
+            TinyIoCContainer.Current.Register<Func<IMonitor>>(() => new CPUUsageMonitor());
             // The string names are lookup keys for these monitor registrations. The
-            // ResourceMonitor one is multi-instance, so each resolve gives a new object.
-            TinyIoCContainer.Current.Register<IMonitor, ResourceMonitor>("708CF386-1A05-4E0D-9E90-FE947C712CB7").AsMultiInstance();
+            // CPUUsageMonitor one is multi-instance, so each resolve gives a new object.
+            TinyIoCContainer.Current.Register<IMonitor, CPUUsageMonitor>("708CF386-1A05-4E0D-9E90-FE947C712CB7").AsMultiInstance();
             // Registered without AsMultiInstance, so it keeps the container's default lifetime.
             TinyIoCContainer.Current.Register<IMonitor, Monitoring.CustomFieldsMonitor>("23A80F22-1E76-2F4A-5E3F-FE1AE88DDCC8");
 

@@ -6,7 +6,6 @@ namespace LinuxAgent.Monitoring
     using System.Linq;
     using AlveNix.Cag.Core.Agent;
     using AlveNix.Cag.Core.Agent.ExtensionPoints;
-    using AlveNix.Cag.Core.Extensions;
     using Mono.Unix.Native;
     using NLog;
 

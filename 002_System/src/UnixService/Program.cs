@@ -55,6 +55,7 @@ namespace UnixService
 			};
 
 			// Starts the agent after the signal and Ctrl-C handlers are in place.
+			LinuxAgent.Registrations.Register ();
 			AgentEngine.Start (true, true);
 		}
 

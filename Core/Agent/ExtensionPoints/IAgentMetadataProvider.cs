@@ -1,0 +1,9 @@
+namespace AlveNix.Cag.Core.Agent.ExtensionPoints
+{
+    public interface IAgentMetadataProvider
+    {
+        string Product { get; }
+
+        string Version { get; }
+    }
+}

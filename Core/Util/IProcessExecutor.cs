@@ -1,0 +1,7 @@
+namespace AlveNix.Cag.Core.Util
+{
+    public interface IProcessExecutor
+    {
+        ProcessResult Execute(ProcessInfo info);
+    }
+}
