@@ -93,7 +93,7 @@ namespace AlveNix.Cag.Core.Agent
                 Logger.Info("Audit {0} {1}: {2}", slot.cls, slot.instance, slot.value);
             }
 
-            Logger.Info("Audit last reboot {0:u}, up for {1}, reboot required: {2}", audit.LastRebootTime(), deviceInfo.LastReboot, audit.IsRebootNeeded());
+            Logger.Info("Audit last reboot {0:s}, up for {1}, reboot required: {2}", audit.LastRebootTime(), deviceInfo.LastReboot, audit.IsRebootNeeded());
         }
 
         /// <summary>
