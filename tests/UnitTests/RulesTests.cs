@@ -93,9 +93,10 @@ namespace UnitTests
             monitor.Execute();
             Assert.Equal(1, monitor.AlertCount);
 
-            // Below the threshold again, an alert older than AutoResolveMinutes is resolved.
+            // Below the threshold again, an alert older than AutoResolveMinutes, counted in whole
+            // time and not in the minutes part, is resolved.
             data.ThreshHold = 1000;
-            monitor.AlertsQueue[0] = new PerformanceResourceMonitorAlert("cpu", DateTime.UtcNow.AddMinutes(-10), MonitorSchedule.Automatic, 1, false, false, 5, 80, "CPU", 90);
+            monitor.AlertsQueue[0] = new PerformanceResourceMonitorAlert("cpu", DateTime.UtcNow.AddMinutes(-65), MonitorSchedule.Automatic, 1, false, false, 5, 80, "CPU", 90);
             monitor.Execute();
             Assert.Equal(AlertStatus.Resolved, monitor.AlertsQueue.Single().AlertStatus);
         }

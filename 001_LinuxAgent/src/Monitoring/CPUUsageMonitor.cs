@@ -236,9 +236,7 @@ namespace LinuxAgent.Monitoring
                 {
                     if (MonitorData.AutoResolveMinutes > 0)
                     {
-                        // TimeSpan.Minutes is only the minutes part (0–59), not the total minutes,
-                        // so gaps of an hour or more wrap around.
-                        if ((DateTime.UtcNow - currentAlert.TimeTaken).Minutes > MonitorData.AutoResolveMinutes)
+                        if ((DateTime.UtcNow - currentAlert.TimeTaken).TotalMinutes > MonitorData.AutoResolveMinutes)
                         {
                             currentAlert.AlertStatus = AlertStatus.Resolved;
                             _failedCount = 0;
