@@ -210,10 +210,17 @@ namespace UnitTests
         }
 
         [Fact]
-        public void NetworkHasNoArpEntries()
+        public void MacAddressComesFromTheArpTable()
         {
             var network = Agent.Resolve<INetwork>();
+            var gatewayHex = File.ReadLines("/proc/net/route").Skip(1).Select(l => l.Split('\t')).First(c => c[1] == "00000000")[2];
+            var gateway = new IPAddress(Convert.ToInt64(gatewayHex, 16));
 
+            var mac = network.GetMacAddress(gateway);
+
+            var neigh = Process.Start(new ProcessStartInfo("ip", "neigh show " + gateway) { RedirectStandardOutput = true, UseShellExecute = false });
+            var words = neigh.StandardOutput.ReadToEnd().Split(' ').ToList();
+            Assert.Equal(words[words.IndexOf("lladdr") + 1], mac);
             Assert.Null(network.GetMacAddress(IPAddress.Loopback));
             Assert.Empty(network.GetNetworkResources());
             Assert.Null(network.Scan("user", "password", r => { }));
