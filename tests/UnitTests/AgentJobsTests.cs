@@ -10,6 +10,7 @@ namespace UnitTests
     using AlveNix.Cag.Core.Agent;
     using AlveNix.Cag.Core.Agent.ExtensionPoints;
     using AlveNix.Cag.Core.Agent.Networking;
+    using AlveNix.Cag.Core.Util;
     using LinuxAgent;
     using LinuxAgent.Debian;
     using LinuxAgent.GenericLinux;
@@ -218,8 +219,8 @@ namespace UnitTests
 
             var mac = network.GetMacAddress(gateway);
 
-            var neigh = Process.Start(new ProcessStartInfo("ip", "neigh show " + gateway) { RedirectStandardOutput = true, UseShellExecute = false });
-            var words = neigh.StandardOutput.ReadToEnd().Split(' ').ToList();
+            var neigh = Agent.Resolve<IProcessExecutor>().Execute(new ProcessInfo("ip", "neigh show " + gateway));
+            var words = neigh.StandardOutput.Split(' ').ToList();
             Assert.Equal(words[words.IndexOf("lladdr") + 1], mac);
             Assert.Null(network.GetMacAddress(IPAddress.Loopback));
             Assert.Empty(network.GetNetworkResources());
