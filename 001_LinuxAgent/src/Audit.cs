@@ -502,9 +502,9 @@ namespace LinuxAgent
                         {
                             var driveSize = values.Add();
                             driveSize.InstanceName = disk.deviceid;
-                            // Reports disk.freespace, which GetDisksInfo fills from df's available
-                            // column.
-                            driveSize.Value = (disk.freespace).ToString();
+                            // Used is the size less disk.freespace, which GetDisksInfo fills from
+                            // df's available column.
+                            driveSize.Value = (disk.size - disk.freespace).ToString();
                         }
                         break;
                        

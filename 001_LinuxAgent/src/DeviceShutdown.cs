@@ -35,10 +35,8 @@ namespace LinuxAgent
 
             try
             {
-                // Returns true once the command runs, whatever its exit code. Only an exception
-                // reports false.
-                executor.Execute(pi);
-                return true;
+                // Returns true only when the command succeeds.
+                return !executor.Execute(pi).Failed;
             }
             catch (Exception e)
             {
@@ -54,8 +52,7 @@ namespace LinuxAgent
 
             try
             {
-                executor.Execute(pi);
-                return true;
+                return !executor.Execute(pi).Failed;
             }
             catch (Exception e)
             {

@@ -27,21 +27,20 @@ namespace LinuxAgent
         public IEnumerable<ProcessInfoData> GetAllProcesses()
         {
             var result = new List<ProcessInfoData>();
-            try
-            {
-                // Any failure, such as MainModule throwing for a process that can't be accessed,
-                // aborts the whole loop. The list gathered so far is returned, and the failure is
-                // logged only at Debug.
-                var processes = Process.GetProcesses();
+            var processes = Process.GetProcesses();
 
-                foreach (var process in processes)
+            foreach (var process in processes)
+            {
+                try
                 {
+                    // A process that exits or can't be read meanwhile, so that ProcessName or
+                    // MainModule throws, is left out and the rest are still listed.
                     result.Add(new ProcessInfoData(process.Id, process.ProcessName, process.MainModule.FileName));
                 }
-            }
-            catch (Exception e)
-            {
-                Logger.Debug(CultureInfo.InvariantCulture, "GetAllProcesses failed. Exception: {0}", e);
+                catch (Exception e)
+                {
+                    Logger.Debug(CultureInfo.InvariantCulture, "GetAllProcesses failed. Exception: {0}", e);
+                }
             }
 
             return result;

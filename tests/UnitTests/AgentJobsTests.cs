@@ -101,7 +101,7 @@ namespace UnitTests
             var shutdown = Agent.Resolve<IDeviceShutdown>();
             bool shut = false, restarted = false;
 
-            var commands = Agent.WithCommands(new System.Collections.Generic.Dictionary<string, string>(), () =>
+            var commands = Agent.WithCommands(new System.Collections.Generic.Dictionary<string, string> { { "/sbin/shutdown -h now", string.Empty }, { "/sbin/shutdown -r now", string.Empty } }, () =>
             {
                 shut = shutdown.ShutdownDevice(ShutdownOption.Normal);
                 restarted = shutdown.RestartDevice(ShutdownOption.Force);
@@ -208,6 +208,18 @@ namespace UnitTests
             Assert.NotNull(processes.GetCredentialSupport());
             Assert.Equal(0u, processes.GetParentProcessId(current.Id));
             Assert.Equal(string.Empty, processes.GetOwner(current));
+
+            // Processes that exit one by one while the list is read leave a later one listed.
+            var exiting = Enumerable.Range(0, 40).Select(i => Process.Start("sleep", (0.5 + (i * 0.025)).ToString(System.Globalization.CultureInfo.InvariantCulture))).ToList();
+            using (var later = Process.Start("sleep", "30"))
+            {
+                while (!exiting.All(p => p.HasExited))
+                {
+                    Assert.Contains(processes.GetAllProcesses(), p => p.ProcessId == later.Id);
+                }
+
+                later.Kill();
+            }
         }
 
         [Fact]

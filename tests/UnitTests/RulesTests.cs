@@ -28,7 +28,7 @@ namespace UnitTests
             Assert.Equal(new[] { "/dev/sdx1", "/dev/sdx2" }, audit.Get(AuditFieldId.DriveName).Select(d => d.Value));
             Assert.Equal(new[] { "ext4 mounted on /", "vfat mounted on /boot/efi" }, audit.Get(AuditFieldId.DriveType).Select(d => d.Value));
             Assert.Equal(new[] { "1000000", "2000" }, audit.Get(AuditFieldId.DriveSizeTotalBytes).Select(d => d.Value));
-            Assert.Equal(new[] { "600000", "1500" }, audit.Get(AuditFieldId.DriveSizeUsedBytes).Select(d => d.Value));
+            Assert.Equal(new[] { "400000", "500" }, audit.Get(AuditFieldId.DriveSizeUsedBytes).Select(d => d.Value));
 
             // df failing leaves no disks.
             Agent.WithCommands(new Dictionary<string, string>(), audit.Init);

@@ -107,8 +107,17 @@ namespace LinuxAgent.Monitoring
                 {
                     var procid = mitem.ProcessId;
 
-                    // get stats for this process
-                    var statcontents = ProcFS.ProcFSReader.ReadProcFile(string.Format("/proc/{0}/stat", procid));
+                    // get stats for this process, unless it has exited since the listing
+                    string statcontents;
+                    try
+                    {
+                        statcontents = ProcFS.ProcFSReader.ReadProcFile(string.Format("/proc/{0}/stat", procid));
+                    }
+                    catch (System.IO.IOException)
+                    {
+                        continue;
+                    }
+
                     var curcheck = DateTime.UtcNow;
 
                     // The process name in parentheses can contain spaces or ')', so splitting

@@ -25,9 +25,8 @@ namespace LinuxAgent.ProcFS
 
             foreach (var pair in pairs)
             {
-                // The split is on every ':', so a value that itself contains ':' is cut at the
-                // first one.
-                var keyPair = pair.Trim().Split(':');
+                // The split is on the first ':' only, so a value may itself contain ':'.
+                var keyPair = pair.Trim().Split(new[] { ':' }, 2);
                 var key = keyPair[0].Trim();
                 var value = keyPair[1].Trim();
 
