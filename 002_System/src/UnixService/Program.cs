@@ -35,8 +35,8 @@ namespace UnixService
 				new UnixSignal (Signum.SIGTERM),
 			};
 
-			// Blocks on SIGINT or SIGTERM and calls shutdown each time one arrives, so repeated
-			// signals each trigger a stop.
+			// Blocks on SIGINT or SIGTERM, calls shutdown when one arrives and then ends, so that
+			// the process can exit.
 			Thread signal_thread = new Thread (delegate () {
 				while (true) {
 					int id = UnixSignal.WaitAny (signals);
@@ -45,6 +45,7 @@ namespace UnixService
 					Console.WriteLine ("Caught signal {0}", signal);
 
 					shutdown ();
+					break;
 				}
 			});
 			signal_thread.Start ();
