@@ -476,9 +476,9 @@ namespace LinuxAgent
                         // disk.fixationstatus set previously to default or from PopulateDisksFixationStatuses().
                         foreach (CSAuditDiskInfo disk in disks)
                         {
-                            var driveType = values.Add();
-                            driveType.InstanceName = disk.deviceid;
-                            driveType.Value = disk.fixationstatus.ToString();
+                            var driveStatus = values.Add();
+                            driveStatus.InstanceName = disk.deviceid;
+                            driveStatus.Value = disk.fixationstatus.ToString();
                         }
                         break;
                     case AuditFieldId.DriveType:
@@ -852,21 +852,17 @@ namespace LinuxAgent
 
         if (!result.Failed)
             {
-				int numberOfThreadsPerCore = 0;
+				int numberOfCoresPerSocket = 0;
 				int numberOfSockets = 0;
             	var lscpuOutputLines = result.StandardOutput.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             	foreach(string lscpuOutputLine in lscpuOutputLines)
             	{
-            		// The variable is named for threads, but it holds the "Core(s) per socket"
-            		// value.
             		if(lscpuOutputLine.ToLower().Contains("core(s) per socket"))
             		{
-            			numberOfThreadsPerCore = int.Parse(lscpuOutputLine.Split(':')[1]);
+            			numberOfCoresPerSocket = int.Parse(lscpuOutputLine.Split(':')[1]);
             		}
             		
-            		// Plain "socket(s)" matching also hits the "Core(s) per socket" line. That
-            		// line has no "socket(s)" substring, so only the real Socket(s) line sets this
-            		// value.
+            		// Only the Socket(s) line holds "socket(s)": "Core(s) per socket" does not.
             		if(lscpuOutputLine.ToLower().Contains("socket(s)"))
             		{
             			numberOfSockets = int.Parse(lscpuOutputLine.Split(':')[1]);
@@ -874,7 +870,7 @@ namespace LinuxAgent
             	}
 				// Multiplying number of cores per socket and number of sockets we get the value for
 				// number of physical cores
-            	return numberOfSockets*numberOfThreadsPerCore;
+            	return numberOfSockets*numberOfCoresPerSocket;
             }
 			
 			Logger.Info("Audit - Could not get the value of NumberOfCores" );

@@ -34,9 +34,9 @@ namespace LinuxAgent
             {
                 return false;
             }
-            foreach (var cindex in afname)
+            foreach (var c in afname)
             {
-                if (chartransitions.ContainsKey(cindex))
+                if (chartransitions.ContainsKey(c))
                 {
                     return false;
                 }

@@ -35,7 +35,7 @@ namespace LinuxAgent.Monitoring
         private long cpubusy;
         private long cputotal;
         private Dictionary<int, ProcInfo> procs = new Dictionary<int, ProcInfo>();
-        private IProcess proclist;
+        private IProcess procEnumerator;
 
         public CPUUsageMonitor()
         {
@@ -53,7 +53,7 @@ namespace LinuxAgent.Monitoring
 
         private IProcess ProcEnumerator
         {
-            get { return proclist ?? (proclist = TinyIoC.TinyIoCContainer.Current.Resolve<IProcess>()); }
+            get { return procEnumerator ?? (procEnumerator = TinyIoC.TinyIoCContainer.Current.Resolve<IProcess>()); }
         }
 
         private MonitorSchedule DoMonitor()

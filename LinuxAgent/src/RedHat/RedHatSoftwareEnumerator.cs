@@ -15,10 +15,10 @@ namespace LinuxAgent.RedHat
 
             var psi = new ProcessInfo(rpmpath, listallarg);
             // This creates its own ProcessExecutor instead of resolving the one from TinyIoC.
-            var pi = new ProcessExecutor().Execute(psi);
-            if (!pi.Failed)
+            var result = new ProcessExecutor().Execute(psi);
+            if (!result.Failed)
             {
-                var r = new StringReader(pi.StandardOutput);
+                var r = new StringReader(result.StandardOutput);
                 var line = r.ReadLine();
                 // Each output line is one package string from rpm -qa. If rpm fails, the result is
                 // empty rather than an error.
