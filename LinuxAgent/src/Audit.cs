@@ -174,9 +174,7 @@ namespace LinuxAgent
 
                 // Multi-valued answers become a single value, for example "A\nB" becomes "A|B".
                 // The split uses Environment.NewLine, which is "\n" on Linux.
-                r = r.Trim().Replace(Environment.NewLine, "|");
-
-                return r;
+                return r.Trim().Replace(Environment.NewLine, "|");
             }
             catch (Exception ex)
             {
@@ -366,7 +364,7 @@ namespace LinuxAgent
         /// Adds one or more instances for the requested field. Any exception inside the switch is
         /// logged at Debug only and leaves the instances added so far in place.
         /// </summary>
-        public override void AddInstances(AlveNix.Cag.Core.Agent.AuditValues values)
+        public override void AddInstances(AuditValues values)
         {
             base.AddInstances(values);
 
@@ -460,9 +458,7 @@ namespace LinuxAgent
                         // space, 'k' and 'B' from the end leaves "8041216", which becomes 8041216
                         // * 1024 = 8234205184 bytes.
                         memTotal = memTotal.TrimEnd(' ', 'k', 'B');
-                        ulong nMemTotalBytes = ulong.Parse(memTotal) * 1024;
-                        memTotal = nMemTotalBytes.ToString();
-                        mem.Value = memTotal;
+                        mem.Value = (ulong.Parse(memTotal) * 1024).ToString();
                         break;
                     case AuditFieldId.DriveName:
                         foreach (CSAuditDiskInfo disk in disks)

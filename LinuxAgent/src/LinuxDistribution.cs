@@ -96,15 +96,13 @@ namespace LinuxAgent
 
             if (File.Exists("/etc/system-release"))
             {
-                var release = File.ReadAllText("/etc/system-release");
-                linuxDist.Release = release;
+                linuxDist.Release = File.ReadAllText("/etc/system-release");
             }
 
             if (File.Exists("/etc/os-release"))
             {
-                var kv = File.ReadAllLines("/etc/os-release");
                 var d = new Dictionary<string, string>();
-                foreach (var line in kv)
+                foreach (var line in File.ReadAllLines("/etc/os-release"))
                 {
                     // Lines with an '=' inside the value split into more than two parts and are
                     // skipped.

@@ -15,9 +15,9 @@ namespace LinuxAgent
         /// <summary>
         /// Returns an unconfigured Process, with no credentials applied.
         /// </summary>
-        public System.Diagnostics.Process GetCredentialSupport()
+        public Process GetCredentialSupport()
         {
-            return new System.Diagnostics.Process();
+            return new Process();
         }
 
         public void KillChildren(int processId)
@@ -27,9 +27,7 @@ namespace LinuxAgent
         public IEnumerable<ProcessInfoData> GetAllProcesses()
         {
             var result = new List<ProcessInfoData>();
-            var processes = Process.GetProcesses();
-
-            foreach (var process in processes)
+            foreach (var process in Process.GetProcesses())
             {
                 try
                 {
@@ -49,7 +47,7 @@ namespace LinuxAgent
         public uint GetParentProcessId(int processId)
         {
             // Parent ID and owner aren't resolved here: these always return 0 and empty.
-            return (uint)0;
+            return 0;
         }
 
         public string GetOwner(Process process)

@@ -83,7 +83,7 @@ namespace LinuxAgent.Monitoring
                 // The ratio uses deltas since the last sample. The first call compares against
                 // zero, so it gives the average since boot. If total doesn't change between
                 // samples, this divides 0/0 and gives NaN.
-                totcpuratio = (float) (busy - cpubusy) / (float) (total - cputotal);
+                totcpuratio = (float) (busy - cpubusy) / (total - cputotal);
 
                 cpubusy = busy;
                 cputotal = total;
@@ -239,7 +239,7 @@ namespace LinuxAgent.Monitoring
             if ((AlertCount == 1) &&
                 (_failedCount == 0))
             {
-                var currentAlert = (ResourceMonitorAlert)AlertsQueue.First();
+                var currentAlert = AlertsQueue.First();
 
                 if (currentAlert.AlertStatus != AlertStatus.Resolved)
                 {

@@ -36,9 +36,7 @@ namespace LinuxAgent.Networking
 
         public override IEnumerable<NetworkResource> GetNetworkResources()
         {
-            var resources = new List<NetworkResource>();
-
-            return resources;
+            return new List<NetworkResource>();
         }
 
         public override NetworkResource Scan(string userName, string password, NetworkResourceFoundEvent callback)
