@@ -20,12 +20,11 @@ namespace UnitTests
     using Xunit;
 
     /// <summary>
-    /// One test a job of the Linux agent, J2 to J16, through the services that Registrations
-    /// registers.
+    /// One test a job of the Linux agent, through the services that Registrations registers.
     /// </summary>
     public class AgentJobsTests
     {
-        private const string CpuMonitor = "708CF386-1A05-4E0D-9E90-FE947C712CB7";
+        internal const string CpuMonitor = "708CF386-1A05-4E0D-9E90-FE947C712CB7";
         private const string CustomFieldsMonitor = "23A80F22-1E76-2F4A-5E3F-FE1AE88DDCC8";
 
         [Fact]

@@ -84,7 +84,7 @@ namespace UnitTests
         {
             // No process has this name, so every sample is 0% and the threshold decides.
             var data = new ProcessResourceMonitorData { ProcessName = "no process is named so", ThreshHold = -1, RespondOnThresholdOnly = true, FailSampleCount = 2, AutoResolveMinutes = 5 };
-            var monitor = (Monitor<ResourceMonitorData, ResourceMonitorAlert>)Agent.Resolve<IMonitor>("708CF386-1A05-4E0D-9E90-FE947C712CB7");
+            var monitor = (Monitor<ResourceMonitorData, ResourceMonitorAlert>)Agent.Resolve<IMonitor>(AgentJobsTests.CpuMonitor);
             monitor.Initialize(new Hashtable { { "MonitorData", data } });
 
             monitor.Execute();

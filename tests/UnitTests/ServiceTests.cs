@@ -14,7 +14,7 @@ namespace UnitTests
     using Xunit;
 
     /// <summary>
-    /// J1: UnixService as a user runs it, and the pieces it starts with.
+    /// UnixService as a user runs it, and the pieces it starts with.
     /// </summary>
     public class ServiceTests
     {
