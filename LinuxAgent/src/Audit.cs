@@ -391,9 +391,7 @@ namespace LinuxAgent
                     case AuditFieldId.ComputerName:
                         var name = values.Add();
                         name.InstanceName = Environment.MachineName;
-                        // The chained assignment sets both InstanceName and Value to the machine
-                        // name.
-                        name.Value = name.InstanceName = Environment.MachineName;
+                        name.Value = Environment.MachineName;
                         break;
                     case AuditFieldId.CurrentActiveUser:
                         var user = values.Add();

@@ -38,15 +38,12 @@ namespace UnixService
 			// Blocks on SIGINT or SIGTERM, calls shutdown when one arrives and then ends, so that
 			// the process can exit.
 			Thread signal_thread = new Thread (delegate () {
-				while (true) {
-					int id = UnixSignal.WaitAny (signals);
-					Signum signal = signals [id].Signum;
+				int id = UnixSignal.WaitAny (signals);
+				Signum signal = signals [id].Signum;
 
-					Console.WriteLine ("Caught signal {0}", signal);
+				Console.WriteLine ("Caught signal {0}", signal);
 
-					shutdown ();
-					break;
-				}
+				shutdown ();
 			});
 			signal_thread.Start ();
 			Console.WriteLine ("Starting...");
