@@ -151,17 +151,17 @@ namespace LinuxAgent
 
             try
             {
-                ProcessExecutor se = null;
+                ProcessExecutor executor = null;
                 // This resolves the concrete ProcessExecutor, not IProcessExecutor, so a container
                 // that registers only the interface hits this empty-string path.
-                if (!TinyIoCContainer.Current.TryResolve(out se))
+                if (!TinyIoCContainer.Current.TryResolve(out executor))
                 {
                     Logger.Warn("Can't resolve ProcessExecutor");
                     return string.Empty;
                 }
 
                 ProcessInfo pi = new ProcessInfo(dmidecodepath, string.Format(CultureInfo.InvariantCulture, "--string {0}", akeyword));
-                ProcessResult result = se.Execute(pi);
+                ProcessResult result = executor.Execute(pi);
 
                 if (!result.Failed)
                 {
